@@ -160,7 +160,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 string stringConfigFilePath = "";
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                stringConfigFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                stringConfigFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 doc.Load(stringConfigFilePath + "\\Config.xml");
                 XmlNodeList nodeList = doc.SelectNodes("/configuration/appSettings");
                 System.Collections.Specialized.NameValueCollection list = new System.Collections.Specialized.NameValueCollection();
