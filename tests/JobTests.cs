@@ -22,10 +22,7 @@ namespace Tests
 
         public StandInServer()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             Url = "http://127.0.0.1:" + port;
             server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "FileTransferService.exe") + "\" " + port + " \"" + Apps + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             server.BeginOutputReadLine();
@@ -34,6 +31,15 @@ namespace Tests
                 try { new TcpClient("127.0.0.1", port).Close(); return; }
                 catch (SocketException) { Thread.Sleep(100); }
             }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Dispose()
@@ -61,11 +67,7 @@ namespace Tests
             Assert.Equal("SUCCESS", message);
             Assert.False(Startup.ServiceExists(server.Url + "/Missing/", true, out message));
             Assert.Equal("FAILED", message);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int unusedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Assert.False(Startup.ServiceExists("http://127.0.0.1:" + unusedPort + "/Mobilesetup/", true, out message));
+            Assert.False(Startup.ServiceExists("http://127.0.0.1:" + StandInServer.FreePort() + "/Mobilesetup/", true, out message));
             Assert.Equal("FAILED", message);
         }
 
