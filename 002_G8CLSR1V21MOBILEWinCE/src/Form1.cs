@@ -77,7 +77,7 @@ namespace G8CLSR1V21MOBILEWinCE
                     System.Collections.Specialized.NameValueCollection list = new System.Collections.Specialized.NameValueCollection();
                     foreach (XmlNode node in nodeList)
                     {
-                        foreach (XmlNode childNode in node.ChildNodes)
+                        foreach (XmlNode childNode in node.SelectNodes("*"))
                         {
                             list.Add(childNode.Attributes["key"].Value, childNode.Attributes["value"].Value);
                         }
@@ -99,7 +99,7 @@ namespace G8CLSR1V21MOBILEWinCE
                         System.Collections.Specialized.NameValueCollection list = new System.Collections.Specialized.NameValueCollection();
                         foreach (XmlNode node in nodeList)
                         {
-                            foreach (XmlNode childNode in node.ChildNodes)
+                            foreach (XmlNode childNode in node.SelectNodes("*"))
                             {
                                 list.Add(childNode.Attributes["key"].Value, childNode.Attributes["value"].Value);
                             }
@@ -134,7 +134,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 XmlNodeList nodeList = doc.SelectNodes("/configuration/appSettings");
                 foreach (XmlNode node in nodeList)
                 {
-                    foreach (XmlNode childNode in node.ChildNodes)
+                    foreach (XmlNode childNode in node.SelectNodes("*"))
                     {
                         if (childNode.Attributes["key"].Value == "ApplicationVersion")
                         {
@@ -167,7 +167,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 string val = "";
                 foreach (XmlNode node in nodeList)
                 {
-                    foreach (XmlNode childNode in node.ChildNodes)
+                    foreach (XmlNode childNode in node.SelectNodes("*"))
                     {
                         list.Add(childNode.Attributes["key"].Value, childNode.Attributes["value"].Value);
                     }
