@@ -164,7 +164,6 @@ namespace G8CLSR1V21MOBILEWinCE
                 doc.Load(stringConfigFilePath + "\\Config.xml");
                 XmlNodeList nodeList = doc.SelectNodes("/configuration/appSettings");
                 System.Collections.Specialized.NameValueCollection list = new System.Collections.Specialized.NameValueCollection();
-                string val = "";
                 foreach (XmlNode node in nodeList)
                 {
                     foreach (XmlNode childNode in node.SelectNodes("*"))
@@ -174,8 +173,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 }
                 doc = null;
                 nodeList = null;
-                val = list[stringKey];
-                return (val);
+                return (list[stringKey]);
             }
             catch (System.Exception e)
             {
@@ -195,8 +193,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 Assembly SampleAssembly = Assembly.LoadFrom(strFile.Replace("\\\\", "\\"));
                 if (SampleAssembly != null)
                 {
-                    Version ver = SampleAssembly.GetName().Version;
-                    strVersion = ver.ToString();
+                    strVersion = SampleAssembly.GetName().Version.ToString();
                 }
                 SampleAssembly = null;
                 return strVersion;

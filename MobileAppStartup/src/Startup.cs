@@ -109,7 +109,7 @@ namespace MobileAppStartup
             catch (Exception myException)
             {
                 // Shows the inner exception's message when there is one.
-                MessageBox.Show((myException.InnerException ?? myException).Message.ToString());
+                MessageBox.Show((myException.InnerException ?? myException).Message);
                 Application.Exit();
             }
             finally
@@ -149,13 +149,13 @@ namespace MobileAppStartup
             }
             catch (WebException myException)
             {
-                stringErrorMessage = myException.Message.ToString();
+                stringErrorMessage = myException.Message;
                 stringErrorMessage = "FAILED";
                 return false;
             }
             catch (Exception myException)
             {
-                stringErrorMessage = myException.Message.ToString();
+                stringErrorMessage = myException.Message;
                 stringErrorMessage = "FAILED";
                 return false;
             }
