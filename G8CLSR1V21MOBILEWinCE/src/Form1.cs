@@ -25,7 +25,7 @@ namespace G8CLSR1V21MOBILEWinCE
         Byte[] byteNewVersion;
         String stringOldVersion;
         String stringFilePath;
-        String stringFilePath1;
+        String stringLaunchFilePath;
 
         public Form1()
         {
@@ -59,7 +59,7 @@ namespace G8CLSR1V21MOBILEWinCE
             }
         }
 
-        private string GetCurrentVersion1()
+        private string GetCurrentVersionFromConfig()
         {
             try
             {
@@ -122,7 +122,7 @@ namespace G8CLSR1V21MOBILEWinCE
             }
         }
 
-        private void SetCurrentVersion1(string stringAppPath, string stringNewVersion)
+        private void SetCurrentVersionInConfig(string stringAppPath, string stringNewVersion)
         {
             string file = stringAppPath + "\\Config\\Config.xml";
             try
@@ -216,7 +216,7 @@ namespace G8CLSR1V21MOBILEWinCE
                 string stringWebServiceURL = GetXml("ServiceURL");
                 objFileTransferService = new EvtarenInstallerProxy.G8Installer.FileTransferService(stringWebServiceURL);
                 stringVersionInfo = objFileTransferService.GetVersionNumberR1V1(stringApplicationID, stringUser, stringComputer, stringDomain, out stringStatus, out stringResult);
-                stringOldVersion = GetCurrentVersion1();
+                stringOldVersion = GetCurrentVersionFromConfig();
                 if (stringVersionInfo[0] != stringOldVersion)
                 {
                     this.lblCheck.Text = "Update...";
@@ -321,17 +321,17 @@ namespace G8CLSR1V21MOBILEWinCE
                         stream.Close();
                         stream = null;
                     }
-                    SetCurrentVersion1(stringAppPath, stringVersionInfo[0]);
+                    SetCurrentVersionInConfig(stringAppPath, stringVersionInfo[0]);
                 }
-                stringFilePath1 = stringAppPath + "\\G8CLSR1V21MOBILE.exe";
-                stringFilePath1 = stringFilePath1.Replace("\\\\", "\\");
-                if (!File.Exists(stringFilePath1))
+                stringLaunchFilePath = stringAppPath + "\\G8CLSR1V21MOBILE.exe";
+                stringLaunchFilePath = stringLaunchFilePath.Replace("\\\\", "\\");
+                if (!File.Exists(stringLaunchFilePath))
                 {
-                    stringFilePath1 = GetXml("AppDevicePath") + "\\G8CLSR1V21MOBILE.exe";
-                    stringFilePath1 = stringFilePath1.Replace("\\\\", "\\");
+                    stringLaunchFilePath = GetXml("AppDevicePath") + "\\G8CLSR1V21MOBILE.exe";
+                    stringLaunchFilePath = stringLaunchFilePath.Replace("\\\\", "\\");
                 }
                 Process process = new Process();
-                process.StartInfo.FileName = stringFilePath1;
+                process.StartInfo.FileName = stringLaunchFilePath;
                 process.Start();
                 Application.Exit();
                 process.WaitForExit();
